@@ -1,0 +1,86 @@
+/*
+ * Takes positional arguments: a process name, then a file name, a source folder and a target
+ * folder, then a program path. Each step runs only when there are enough arguments. One argument
+ * only waits for or kills the named processes, four add the copy, and five add the restart. The
+ * index i moves through the arguments and is shared by all three steps.
+ */
+using System;
+using System.IO;
+using System.Diagnostics;
+
+namespace Copier
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            int argCount = 0;
+            int i;
+            string[] finalArgs;
+            string processPath = null;
+            String fileName;
+            String sourceDir;
+            String destDir;
+            Process currProcess;
+
+            foreach (string currArgument in args)
+            {
+                processPath = currArgument;
+                argCount++;
+            }
+
+            finalArgs = new string[argCount];
+
+            for (i = 0; i < argCount; i++)
+            {
+                finalArgs[i] = args[i];
+            }
+
+            if (argCount > 0)
+            {
+                // Index 0 is the process name handed to GetProcessesByName, which matches names
+                // without path or extension.
+                i = 0;
+                //kolla ifall ej dött
+                foreach (Process item in Process.GetProcessesByName(finalArgs[i]))
+                    if (!item.WaitForExit(10000))
+                        item.Kill();
+            }
+
+            // With four arguments, indexes 1 to 3 give the file, the source folder and the target
+            // folder, and i ends at 4.
+            if (argCount >= 4)
+            {
+                i++;
+                fileName = finalArgs[i];
+                i++;
+                sourceDir = finalArgs[i];
+                i++;
+                destDir = finalArgs[i];
+                i++;
+
+                string sourceFile = System.IO.Path.Combine(sourceDir, fileName);
+                string destFile = System.IO.Path.Combine(destDir, fileName);
+
+                if (Directory.Exists(sourceDir))
+                {
+                    if (!Directory.Exists(destDir))
+                    {
+                        Directory.CreateDirectory(destDir);
+                    }
+
+                    // Overwrite is true, so an existing target file is replaced; a missing source
+                    // folder skips the copy without an error.
+                    System.IO.File.Copy(sourceFile, destFile, true);
+                }
+            }
+
+            if (argCount >= 5)
+            {
+                // i is 4 here, because five arguments also ran the block above, so index 4 is the
+                // program started with the upgrade flag.
+                currProcess = Process.Start(finalArgs[i], "/startupgrade");
+            }
+        }
+    }
+}
