@@ -74,12 +74,13 @@ namespace AzureBlobTransfer
         }
 
         /// <summary>
-        /// async void, so the caller is not awaited. The code up to the first await runs inside
-        /// SetTextBox1Value, and the remaining steps continue on the form's thread through the
-        /// WinForms synchronization context.
+        /// async void, so the caller is not awaited. It yields first, so every step runs on the
+        /// form's thread through the WinForms synchronization context once Application.Run has
+        /// shown the window.
         /// </summary>
         public async void start()
         {
+            await System.Threading.Tasks.Task.Yield();
             try
             {
                 if (string.Equals(lingua, "ITA"))
@@ -276,7 +277,7 @@ namespace AzureBlobTransfer
                                 totalizzatore = totalizzatore + size;
 
                                 var content = response.Value.Content;
-                                await using (var fileStream = File.Create(downloadFilePath))
+                                using (var fileStream = File.Create(downloadFilePath))
                                 {
                                     await content.CopyToAsync(fileStream);
                                 }
