@@ -97,7 +97,7 @@ namespace AzureBlobTransfer
                 label1.Text = lbl3;
 
 
-                var blobUri = "https://" + account + ".blob.core.windows.net";
+                var blobUri = Environment.GetEnvironmentVariable("AZURE_BLOB_ENDPOINT") ?? "https://" + account + ".blob.core.windows.net";
 
                 containerName = container;
                 var teamId = uccioId1;
