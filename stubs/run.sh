@@ -65,7 +65,4 @@ fi
 export AZURE_AUTHORITY_HOST="https://127.0.0.1:$token_port"
 export AZURE_BLOB_ENDPOINT="https://127.0.0.1:$blob_port/$account"
 if [ -z "$DISPLAY" ]; then set -- xvfb-run -a mono "$exe" "$@"; else set -- mono "$exe" "$@"; fi
-set +e
 "$@"
-code=$?
-exit $code
