@@ -91,15 +91,25 @@ public class TransferTests
     {
         var dir = TempDir();
         var data = Path.Combine(dir, "data");
-        Assert.Equal("5", Run(data, Csv(dir, "/in/missing.bin," + dir + ",D,x,y")));
+        var missing = Csv(dir, "/in/missing.bin," + dir + ",D,x,y");
+        Assert.Equal("5", Run(data, missing));
+        Assert.Equal(2, File.ReadAllLines(missing).Length);
+
+        // A failed row is written back once, with 5.
+        var blobs = Path.Combine(dir, "blobs", "in");
+        Directory.CreateDirectory(blobs);
+        File.WriteAllBytes(Path.Combine(blobs, "a.bin"), new byte[100]);
+        var download = Csv(dir, "/in/a.bin," + Path.Combine(dir, "list.csv") + ",D,x,y");
+        Assert.Equal("5", Run(data, download, blobsFrom: Path.Combine(dir, "blobs")));
+        Assert.Equal(new[] { "5" }, Results(download));
 
         var csv = Csv(dir, "/up/bad.bin," + Path.Combine(dir, "list.csv") + ",U,not-a-number,y");
         Assert.Equal("5", Run(data, csv));
-        Assert.Contains("5", Results(csv));
+        Assert.Equal(new[] { "5" }, Results(csv));
 
         var upload = Csv(dir, "/up/secret.bin," + Path.Combine(dir, "list.csv") + ",U,100,y");
         Assert.Equal("5", Run(data, upload, secret: "wrong-secret"));
-        Assert.Contains("5", Results(upload));
+        Assert.Equal(new[] { "5" }, Results(upload));
     }
 
     [Fact]

@@ -44,7 +44,10 @@ namespace Copier
                 //kolla ifall ej dött
                 foreach (Process item in Process.GetProcessesByName(finalArgs[i]))
                     if (!item.WaitForExit(10000))
+                    {
                         item.Kill();
+                        item.WaitForExit();
+                    }
             }
 
             // With four arguments, indexes 1 to 3 give the file, the source folder and the target

@@ -190,6 +190,7 @@ namespace AzureBlobTransfer
                                 esitoFinale = "5";
                                 finito = 1;
                                 this.Close();
+                                return;
                             }
                         }
                     }
@@ -270,13 +271,13 @@ namespace AzureBlobTransfer
                                 var properties = await blob.GetPropertiesAsync();
                                 var size = properties.Value.ContentLength;
                                 // Set up the download with progress
-                                var response = await blob.DownloadStreamingAsync(new HttpRange(0, size), new BlobRequestConditions(), false, new ProgressTracker(progressBar1, label2, size, progressBar2, (totalizzatore), lbl2, label1, lbl3, byteTOT), CancellationToken.None);
+                                var response = await blob.DownloadStreamingAsync(new HttpRange(0, size > 0 ? size : (long?)null), new BlobRequestConditions(), false, new ProgressTracker(progressBar1, label2, size, progressBar2, (totalizzatore), lbl2, label1, lbl3, byteTOT), CancellationToken.None);
 
                                 // Running total for the next row's tracker, e.g. after files of
                                 // 2048 and 1024 bytes the third tracker starts from 3072.
                                 totalizzatore = totalizzatore + size;
 
-                                var content = response.Value.Content;
+                                using (var content = response.Value.Content)
                                 using (var fileStream = File.Create(downloadFilePath))
                                 {
                                     await content.CopyToAsync(fileStream);
@@ -292,6 +293,7 @@ namespace AzureBlobTransfer
                                 esitoFinale = "5";
                                 finito = 1;
                                 this.Close();
+                                return;
                             }
 
                             line2 = first + "," + second + "," + third + "," + fourth + "," + fifth + "," + esito;
@@ -357,6 +359,7 @@ namespace AzureBlobTransfer
                                     esitoFinale = "5";
                                     finito = 1;
                                     this.Close();
+                                    return;
                                 }
                                 line2 = first + "," + second + "," + third + "," + fourth + "," + fifth + "," + esito;
                                 System.IO.File.AppendAllText(OUTfilePath, line2 + System.Environment.NewLine);
