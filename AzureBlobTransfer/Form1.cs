@@ -15,7 +15,6 @@ using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -29,19 +28,17 @@ namespace AzureBlobTransfer
         /// </summary>
         Int32 finito = 0;
 
-        string containerName;
         string account;
         string container;
-        string uccioId1;
-        string uccioId2;
-        string uccioId3;
+        string clientId;
+        string tenantId;
+        string clientSecret;
         string pathcsv;
         /// <summary>
         /// Expected byte count of the current upload, parsed from column 3; it is the denominator
         /// in UploadProgressChanged.
         /// </summary>
         double totalSizeFileUp = 0;
-        string OUTfilePath;
         /// <summary>
         /// "ITA" selects Italian captions; any other value, including empty, selects English.
         /// </summary>
@@ -61,15 +58,15 @@ namespace AzureBlobTransfer
         /// The seven values are stored in command-line order, and start is then called at once, so
         /// every field must be set before the transfer begins.
         /// </summary>
-        public void SetTextBox1Value(string text0, string text1, string text2, string text3, string text4, string text5, string text6)
+        public void SetArguments(string account, string container, string clientId, string tenantId, string clientSecret, string pathcsv, string lingua)
         {
-            account = text0;
-            container = text1;
-            uccioId1 = text2;
-            uccioId2 = text3;
-            uccioId3 = text4;
-            pathcsv = text5;
-            lingua = text6;
+            this.account = account;
+            this.container = container;
+            this.clientId = clientId;
+            this.tenantId = tenantId;
+            this.clientSecret = clientSecret;
+            this.pathcsv = pathcsv;
+            this.lingua = lingua;
             this.start();
         }
 
@@ -99,19 +96,12 @@ namespace AzureBlobTransfer
 
                 var blobUri = Environment.GetEnvironmentVariable("AZURE_BLOB_ENDPOINT") ?? "https://" + account + ".blob.core.windows.net";
 
-                containerName = container;
-                var teamId = uccioId1;
-                var tenantId = uccioId2;
-                var clientSecret = uccioId3;
-                OUTfilePath = pathcsv;
-
-
                 // Create a client credential using the tenant ID, client ID, and client secret
-                var clientCredential = new ClientSecretCredential(tenantId, teamId, clientSecret);
+                var clientCredential = new ClientSecretCredential(tenantId, clientId, clientSecret);
                 // Create a blob client using Azure AD credentials
-                var blobClient = new BlobServiceClient(new Uri(blobUri), clientCredential);
+                var serviceClient = new BlobServiceClient(new Uri(blobUri), clientCredential);
 
-                var containerClient = blobClient.GetBlobContainerClient(containerName);
+                var containerClient = serviceClient.GetBlobContainerClient(container);
 
                 string[] Lines = { };
 
@@ -226,7 +216,7 @@ namespace AzureBlobTransfer
                         // WriteAllText truncates the output, leaving only the header, and each
                         // processed row is then appended. Rows whose flag is neither "D" nor "U"
                         // are not written back.
-                        System.IO.File.WriteAllText(OUTfilePath, line2 + System.Environment.NewLine);
+                        System.IO.File.WriteAllText(pathcsv, line2 + System.Environment.NewLine);
                     }
 
                     data[i] = line.Split(',');
@@ -289,7 +279,7 @@ namespace AzureBlobTransfer
                             {
                                 esito = "5";
                                 line2 = first + "," + second + "," + third + "," + fourth + "," + fifth + "," + esito;
-                                System.IO.File.AppendAllText(OUTfilePath, line2 + System.Environment.NewLine);
+                                System.IO.File.AppendAllText(pathcsv, line2 + System.Environment.NewLine);
                                 esitoFinale = "5";
                                 finito = 1;
                                 this.Close();
@@ -297,7 +287,7 @@ namespace AzureBlobTransfer
                             }
 
                             line2 = first + "," + second + "," + third + "," + fourth + "," + fifth + "," + esito;
-                            System.IO.File.AppendAllText(OUTfilePath, line2 + System.Environment.NewLine);
+                            System.IO.File.AppendAllText(pathcsv, line2 + System.Environment.NewLine);
 
                         }
                         else if (data[i][2].ToString() == "U")
@@ -320,7 +310,7 @@ namespace AzureBlobTransfer
                             var uploadFilePath = folderName;
 
 
-                            BlobClient blobClient1 = containerClient.GetBlobClient(filePath);
+                            BlobClient blobClient = containerClient.GetBlobClient(filePath);
 
 
                             {
@@ -335,7 +325,7 @@ namespace AzureBlobTransfer
                                     // pile up across uploads. Progress<long> captures the
                                     // synchronization context current at construction, here the
                                     // form's, so UploadProgressChanged runs on the UI thread.
-                                    var progressHandler = new BlobUploadProgressChange(blobClient1);
+                                    var progressHandler = new BlobUploadProgressChange(blobClient);
                                     progressHandler.ProgressChanged += UploadProgressChanged;
 
 
@@ -347,7 +337,7 @@ namespace AzureBlobTransfer
 
 
 
-                                    await blobClient1.UploadAsync(uploadFilePath, uploadOptions);
+                                    await blobClient.UploadAsync(uploadFilePath, uploadOptions);
 
                                     esito = "3";
                                 }
@@ -355,14 +345,14 @@ namespace AzureBlobTransfer
                                 {
                                     esito = "5";
                                     line2 = first + "," + second + "," + third + "," + fourth + "," + fifth + "," + esito;
-                                    System.IO.File.AppendAllText(OUTfilePath, line2 + System.Environment.NewLine);
+                                    System.IO.File.AppendAllText(pathcsv, line2 + System.Environment.NewLine);
                                     esitoFinale = "5";
                                     finito = 1;
                                     this.Close();
                                     return;
                                 }
                                 line2 = first + "," + second + "," + third + "," + fourth + "," + fifth + "," + esito;
-                                System.IO.File.AppendAllText(OUTfilePath, line2 + System.Environment.NewLine);
+                                System.IO.File.AppendAllText(pathcsv, line2 + System.Environment.NewLine);
                             }
                         }
 
