@@ -14,35 +14,18 @@ namespace Copier
     {
         static void Main(string[] args)
         {
-            int argCount = 0;
-            int i;
-            string[] finalArgs;
-            string processPath = null;
+            int i = 0;
             String fileName;
             String sourceDir;
             String destDir;
-            Process currProcess;
 
-            foreach (string currArgument in args)
-            {
-                processPath = currArgument;
-                argCount++;
-            }
-
-            finalArgs = new string[argCount];
-
-            for (i = 0; i < argCount; i++)
-            {
-                finalArgs[i] = args[i];
-            }
-
-            if (argCount > 0)
+            if (args.Length > 0)
             {
                 // Index 0 is the process name handed to GetProcessesByName, which matches names
                 // without path or extension.
                 i = 0;
                 //kolla ifall ej dött
-                foreach (Process item in Process.GetProcessesByName(finalArgs[i]))
+                foreach (Process item in Process.GetProcessesByName(args[i]))
                     if (!item.WaitForExit(10000))
                     {
                         item.Kill();
@@ -52,14 +35,14 @@ namespace Copier
 
             // With four arguments, indexes 1 to 3 give the file, the source folder and the target
             // folder, and i ends at 4.
-            if (argCount >= 4)
+            if (args.Length >= 4)
             {
                 i++;
-                fileName = finalArgs[i];
+                fileName = args[i];
                 i++;
-                sourceDir = finalArgs[i];
+                sourceDir = args[i];
                 i++;
-                destDir = finalArgs[i];
+                destDir = args[i];
                 i++;
 
                 string sourceFile = System.IO.Path.Combine(sourceDir, fileName);
@@ -78,11 +61,11 @@ namespace Copier
                 }
             }
 
-            if (argCount >= 5)
+            if (args.Length >= 5)
             {
                 // i is 4 here, because five arguments also ran the block above, so index 4 is the
                 // program started with the upgrade flag.
-                currProcess = Process.Start(finalArgs[i], "/startupgrade");
+                Process.Start(args[i], "/startupgrade");
             }
         }
     }
