@@ -20,7 +20,7 @@ public class CopierTests
     static string NoProcess() => "np" + Guid.NewGuid().ToString("N").Substring(0, 10);
 
     [Fact]
-    public void C1_EndsTheNamedProcessAfterWaiting()
+    public void EndsTheNamedProcessAfterWaiting()
     {
         var name = "cp" + Guid.NewGuid().ToString("N").Substring(0, 10);
         var program = Path.Combine(TempDir(), name);
@@ -36,7 +36,7 @@ public class CopierTests
     }
 
     [Fact]
-    public void C2_CopiesIntoANewTargetFolderAndReplacesAnExistingFile()
+    public void CopiesIntoANewTargetFolderAndReplacesAnExistingFile()
     {
         var source = TempDir();
         var target = Path.Combine(TempDir(), "new", "target");
@@ -50,7 +50,7 @@ public class CopierTests
     }
 
     [Fact]
-    public void C2_MissingSourceFolderSkipsTheCopy()
+    public void MissingSourceFolderSkipsTheCopy()
     {
         var target = Path.Combine(TempDir(), "target");
         RunCopier(NoProcess(), "file.txt", Path.Combine(TempDir(), "missing"), target);
@@ -58,7 +58,7 @@ public class CopierTests
     }
 
     [Fact]
-    public void C3_StartsTheProgramWithStartUpgrade()
+    public void StartsTheProgramWithStartUpgrade()
     {
         var dir = TempDir();
         var output = Path.Combine(dir, "args.txt");

@@ -51,7 +51,7 @@ public class TransferTests
     static string[] Results(string csv) => File.ReadAllLines(csv).Skip(1).Select(l => l.Split(',')[5]).ToArray();
 
     [Fact]
-    public void A1_DownloadsEachBlob()
+    public void DownloadsEachBlob()
     {
         var dir = TempDir();
         var blobs = Path.Combine(dir, "blobs", "in");
@@ -69,7 +69,7 @@ public class TransferTests
     }
 
     [Fact]
-    public void A2_UploadsEachFile()
+    public void UploadsEachFile()
     {
         var dir = TempDir();
         var file = Path.Combine(dir, "up.bin");
@@ -87,7 +87,7 @@ public class TransferTests
     }
 
     [Fact]
-    public void A3_FailuresGiveFive()
+    public void FailuresGiveFive()
     {
         var dir = TempDir();
         var data = Path.Combine(dir, "data");
@@ -113,7 +113,7 @@ public class TransferTests
     }
 
     [Fact]
-    public void A4b_ClosingTheWindowGivesFour()
+    public void ClosingTheWindowGivesFour()
     {
         var silent = new TcpListener(IPAddress.Loopback, 0);
         silent.Start();
