@@ -23,7 +23,6 @@ namespace Copier
             {
                 // Index 0 is the process name handed to GetProcessesByName, which matches names
                 // without path or extension.
-                i = 0;
                 //kolla ifall ej dött
                 foreach (Process item in Process.GetProcessesByName(args[i]))
                     if (!item.WaitForExit(10000))
